@@ -44,8 +44,8 @@ namespace ArchRun
 			// PROCESSOR_ARCHITECTURE is read without a null check; values such as AMD64 or IA64
 			// select the 64-bit folder.
 			var is64bit = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE").Contains("64");
-			var architecureFolder = is64bit ? "x86_64" : "i386";
-			var appFolder = Path.Combine(baseAppDirectory, architecureFolder);
+			var architectureFolder = is64bit ? "x86_64" : "i386";
+			var appFolder = Path.Combine(baseAppDirectory, architectureFolder);
 
 			ProcessStartInfo info = new ProcessStartInfo(Path.Combine(appFolder, executableName), commandLineArgs);
 			info.UseShellExecute = false;
