@@ -54,8 +54,7 @@ namespace ArchRun
 			Process process = Process.Start(info);
 			process.WaitForExit();
 
-			int exitValue = process.ExitCode;
-			if (exitValue != 0)
+			if (process.ExitCode != 0)
 			{
 				Console.WriteLine("There was an error running " + executableName + ". Please send this log to the developer.");
 				Console.WriteLine("Press Any Key to Exit.");
